@@ -1,0 +1,155 @@
+using System;
+using System.Collections.Generic;
+using System.Configuration;
+using System.IO;
+using System.Linq;
+
+namespace DorbeLix
+{
+    public class TransferFile
+    {
+        /// <summary>
+        /// Static, so this field is shared by every instance; DailyTransferFile sets it before
+        /// DirectoryCopy reads it.
+        /// </summary>
+        static DateTime gDateTime;
+
+        public void DailyTransferFile()
+        {
+            var times  = new List<string>(ConfigurationManager.AppSettings["times"].Split(';'));
+            gDateTime = DateTime.Now.AddDays(Helper.Converter.convertToInteger(ConfigurationManager.AppSettings["DateConfig"]));
+            AppLogger.Logger.Info(gDateTime.Hour.ToString());
+            foreach (string hour in times)
+            {
+                AppLogger.Logger.Info("times : "+ hour);
+                if (hour == gDateTime.Hour.ToString()) {
+                    DirectoryCopy();
+                }
+            }
+        }
+
+        private static void DirectoryCopy()
+        {
+            var sourcePath = ConfigurationManager.AppSettings["SourcePath"];
+            var targetPath = ConfigurationManager.AppSettings["TargetPath"];
+
+            var period = gDateTime.ToString(ConfigurationManager.AppSettings["FormatPeriod"]);
+
+            var isOverwrite = Helper.Converter.convertToBoolean(ConfigurationManager.AppSettings["IsOverwrite"]);
+         
+
+            // Paths are concatenated without Path.Combine, so SourcePath and TargetPath must end
+            // with a backslash.
+            var sourceDirPath = sourcePath + period + "\\";
+
+            var dir = new DirectoryInfo(sourceDirPath);
+
+            // A missing source folder for the period is logged and skipped, so one missing day is
+            // not an error.
+            if (!dir.Exists)
+            {
+                AppLogger.Logger.ErrorFormat("Source directory does not exist or could not be found: " + sourceDirPath);
+                return;
+            }
+
+            try
+            {
+                var targetDirPath = targetPath + period + "\\";
+
+                if (!Directory.Exists(targetDirPath))
+                {
+                    Directory.CreateDirectory(targetDirPath);
+                }
+
+                // Only top-level files are copied; subfolders are not.
+                foreach (var file in dir.GetFiles())
+                {
+
+                    var temppath = Path.Combine(targetDirPath, file.Name);
+
+                    file.CopyTo(temppath, isOverwrite);
+
+                }
+
+            }
+            catch (Exception ex)
+            {
+                AppLogger.Logger.ErrorFormat("Message : " + ex.Message);
+            }
+        }
+    }
+
+    public class TransferFileDetails
+    {
+        /// <summary>
+        /// Read once when the type is first used, so changes to the settings take effect only after
+        /// a restart.
+        /// </summary>
+        static readonly string textFile = ConfigurationManager.AppSettings["FileConfigPath"];
+
+        static readonly bool isOverwrite = Helper.Converter.convertToBoolean(ConfigurationManager.AppSettings["IsOverwrite"]);
+        static DateTime gDateTime;
+
+        public void DailyTransferFileDetails()
+        {
+            var times = new List<string>(ConfigurationManager.AppSettings["times"].Split(';'));
+          
+
+            gDateTime = DateTime.Now.AddDays(Helper.Converter.convertToInteger(ConfigurationManager.AppSettings["DateConfig"]));
+            AppLogger.Logger.Info(gDateTime.Hour.ToString());
+            foreach (string hour in times)
+            {
+                AppLogger.Logger.Info("times : " + hour);
+                if (hour == gDateTime.Hour.ToString())
+                {
+                    FileCopy();
+                }
+            }
+        }
+
+
+        private static void FileCopy()
+        {
+            if (File.Exists(textFile))
+            {
+                // The first line of the list is skipped as a header. Each remaining line is
+                // name|date format|source folder|target folder|date subfolder flag.
+                var temp = File.ReadAllLines(textFile);
+
+                try
+                {
+                    foreach (string path in temp.Skip(1))
+                    {
+                        var item = new List<string>(path.Split('|'));
+
+                        var period = gDateTime.ToString(item[1]);
+
+                        var sf = item[2];
+                        var tf = item[3];
+                        // Any "#" in the file name becomes the date formatted with that line's
+                        // format, which also names the target subfolder.
+                        var fname = item[0].Replace("#", period);
+                        var hasSubPathDateOnSource = Helper.Converter.convertToBoolean(item[4]);
+
+
+                        // When the flag is true, files are taken from a date subfolder under the
+                        // source folder.
+                        var sp = sf + (hasSubPathDateOnSource ? period + "\\" : string.Empty);
+                        var tp = tf + period + "\\";
+
+                        var fs = Path.Combine(sp, fname);
+                        var ft = Path.Combine(tp, fname);
+                        // CreateDirectory does nothing if the folder already exists.
+                        Directory.CreateDirectory(tp);
+                        File.Copy(fs, ft, isOverwrite);
+                    }
+                }
+                catch (Exception ex)
+                {
+                    // A bad or missing file on one line stops all lines after it.
+                    AppLogger.Logger.ErrorFormat("Message : " + ex.Message);
+                }
+            }
+        }
+    }
+}
