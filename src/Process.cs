@@ -39,8 +39,8 @@ namespace DorbeLix
          
 
             // Paths are concatenated without Path.Combine, so SourcePath and TargetPath must end
-            // with a backslash.
-            var sourceDirPath = sourcePath + period + "\\";
+            // with a directory separator.
+            var sourceDirPath = sourcePath + period + Path.DirectorySeparatorChar;
 
             var dir = new DirectoryInfo(sourceDirPath);
 
@@ -54,7 +54,7 @@ namespace DorbeLix
 
             try
             {
-                var targetDirPath = targetPath + period + "\\";
+                var targetDirPath = targetPath + period + Path.DirectorySeparatorChar;
 
                 if (!Directory.Exists(targetDirPath))
                 {
@@ -134,8 +134,8 @@ namespace DorbeLix
 
                         // When the flag is true, files are taken from a date subfolder under the
                         // source folder.
-                        var sp = sf + (hasSubPathDateOnSource ? period + "\\" : string.Empty);
-                        var tp = tf + period + "\\";
+                        var sp = sf + (hasSubPathDateOnSource ? period + Path.DirectorySeparatorChar : string.Empty);
+                        var tp = tf + period + Path.DirectorySeparatorChar;
 
                         var fs = Path.Combine(sp, fname);
                         var ft = Path.Combine(tp, fname);
