@@ -87,7 +87,9 @@ namespace DorbeLix
                     // only, with no subfolders; otherwise it must name one existing file.
                     if (filename.Contains('*'))
                     {
-                        filePaths = Directory.GetFiles(sourceFolderPath, filename).ToList();
+                        // A missing source folder finds no files, so it is logged as a missing
+                        // file is.
+                        filePaths = Directory.Exists(sourceFolderPath) ? Directory.GetFiles(sourceFolderPath, filename).ToList() : new List<string>();
 
                         if (filePaths.Count == 0)
                         {
@@ -125,13 +127,23 @@ namespace DorbeLix
                         }
 
                         var destFile = Path.Combine(targetFolder, filename);
-                        File.Copy(sourceFile, destFile, isOverwrite);
+                        // A file that can't be copied is logged, and the files and rows after it
+                        // are still copied.
+                        try
+                        {
+                            File.Copy(sourceFile, destFile, isOverwrite);
+                        }
+                        catch (Exception ex)
+                        {
+                            AppLogger.Logger.ErrorFormat("Message : " + ex.Message);
+                        }
                     }
                 }
             }
             catch (Exception ex)
             {
-                // Any exception stops the rest of the rows, not only the current one.
+                // An error outside a file's copy, such as a failed query, stops the rest of the
+                // rows.
                 AppLogger.Logger.ErrorFormat("Message : " + ex.Message);
             }
         }

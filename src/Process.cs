@@ -67,7 +67,16 @@ namespace DorbeLix
 
                     var temppath = Path.Combine(targetDirPath, file.Name);
 
-                    file.CopyTo(temppath, isOverwrite);
+                    // A file that can't be copied is logged, and the files after it are still
+                    // copied.
+                    try
+                    {
+                        file.CopyTo(temppath, isOverwrite);
+                    }
+                    catch (Exception ex)
+                    {
+                        AppLogger.Logger.ErrorFormat("Message : " + ex.Message);
+                    }
 
                 }
 
@@ -116,9 +125,9 @@ namespace DorbeLix
                 // name|date format|source folder|target folder|date subfolder flag.
                 var temp = File.ReadAllLines(textFile);
 
-                try
+                foreach (string path in temp.Skip(1))
                 {
-                    foreach (string path in temp.Skip(1))
+                    try
                     {
                         var item = new List<string>(path.Split('|'));
 
@@ -143,11 +152,12 @@ namespace DorbeLix
                         Directory.CreateDirectory(tp);
                         File.Copy(fs, ft, isOverwrite);
                     }
-                }
-                catch (Exception ex)
-                {
-                    // A bad or missing file on one line stops all lines after it.
-                    AppLogger.Logger.ErrorFormat("Message : " + ex.Message);
+                    catch (Exception ex)
+                    {
+                        // A bad or missing file on one line is logged, and the lines after it are
+                        // still copied.
+                        AppLogger.Logger.ErrorFormat("Message : " + ex.Message);
+                    }
                 }
             }
         }

@@ -28,28 +28,40 @@ namespace DorbeLix
             this.timer1.Dispose();
         }
 
+        private readonly object tickLock = new object();
+        private string lastTickHour;
+
         /// <summary>
-        /// Runs on every timer tick; each job checks the hour itself, so a job runs on every tick
-        /// that falls within a configured hour.
+        /// Runs on the first timer tick of each hour, one tick at a time; each job checks the hour
+        /// itself, so a job runs once in each configured hour.
         /// </summary>
         private void timer1_Elapsed(object sender, ElapsedEventArgs e)
         {
-            try
+            lock (tickLock)
             {
-                TransferFile transferFile = new TransferFile();
-                transferFile.DailyTransferFile();
+                var tickHour = DateTime.Now.ToString("yyyyMMddHH");
+                if (tickHour == lastTickHour)
+                {
+                    return;
+                }
+                lastTickHour = tickHour;
+                try
+                {
+                    TransferFile transferFile = new TransferFile();
+                    transferFile.DailyTransferFile();
 
-                TransferFileDetails transferFileDetails = new TransferFileDetails();
-                transferFileDetails.DailyTransferFileDetails();
+                    TransferFileDetails transferFileDetails = new TransferFileDetails();
+                    transferFileDetails.DailyTransferFileDetails();
 
-                MoveFileMinio moveFile = new MoveFileMinio();
-                moveFile.MoveFileMinioInit();
-            }
-            catch (Exception ex)
-            {
-                // Only errors that a job does not catch itself end up here, and they skip the jobs
-                // after it.
-                AppLogger.Logger.Error("PROCESS Daily Process ERR: " + ex.Message);
+                    MoveFileMinio moveFile = new MoveFileMinio();
+                    moveFile.MoveFileMinioInit();
+                }
+                catch (Exception ex)
+                {
+                    // Only errors that a job does not catch itself end up here, and they skip the jobs
+                    // after it.
+                    AppLogger.Logger.Error("PROCESS Daily Process ERR: " + ex.Message);
+                }
             }
         }
     }

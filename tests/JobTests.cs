@@ -3,6 +3,7 @@ using System.Data.SqlClient;
 using System.Diagnostics;
 using System.IO;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Threading;
 using DataAccess;
 using Xunit;
@@ -97,14 +98,41 @@ namespace DorbeLix.Tests
         }
 
         [Fact]
+        public void ServiceRunsTheJobsOnTheFirstTickOfAnHourOnly()
+        {
+            Write(Root + "Source/" + Period + "/day.txt");
+            var service = new Service1();
+            var tick = typeof(Service1).GetMethod("timer1_Elapsed", BindingFlags.NonPublic | BindingFlags.Instance);
+            try
+            {
+                tick.Invoke(service, new object[] { null, null });
+                Assert.True(File.Exists(Root + "Target/" + Period + "/day.txt"));
+                File.Delete(Root + "Target/" + Period + "/day.txt");
+                tick.Invoke(service, new object[] { null, null });
+            }
+            finally
+            {
+                service.Stop();
+            }
+
+            Assert.False(File.Exists(Root + "Target/" + Period + "/day.txt"));
+        }
+
+        [Fact]
         public void TransferFileCopiesTopLevelFilesOfThePeriodFolder()
         {
             Write(Root + "Source/" + Period + "/a.txt");
+            Write(Root + "Source/" + Period + "/old1.txt");
+            Write(Root + "Source/" + Period + "/old2.txt");
             Write(Root + "Source/" + Period + "/sub/b.txt");
+            Write(Root + "Target/" + Period + "/old1.txt");
+            Write(Root + "Target/" + Period + "/old2.txt");
 
             new TransferFile().DailyTransferFile();
 
             Assert.Equal(Root + "Source/" + Period + "/a.txt", File.ReadAllText(Root + "Target/" + Period + "/a.txt"));
+            Assert.Contains(Root + "Target/" + Period + "/old1.txt", File.ReadAllText(LogPath));
+            Assert.Contains(Root + "Target/" + Period + "/old2.txt", File.ReadAllText(LogPath));
             Assert.False(Directory.Exists(Root + "Target/" + Period + "/sub"));
         }
 
@@ -134,13 +162,16 @@ namespace DorbeLix.Tests
         }
 
         [Fact]
-        public void TransferFileDetailsLogsAMissingListedFile()
+        public void TransferFileDetailsLogsAMissingListedFileAndGoesOnToTheNextLine()
         {
-            WriteList("missing.txt|yyyyMMdd|" + Root + "List/|" + Root + "ListOut/|false");
+            Write(Root + "List/plain.txt");
+            WriteList("missing.txt|yyyyMMdd|" + Root + "List/|" + Root + "ListOut/|false", "bad line",
+                "plain.txt|yyyyMMdd|" + Root + "List/|" + Root + "ListOut/|false");
 
             new TransferFileDetails().DailyTransferFileDetails();
 
             Assert.Matches("ERROR Message : Could not find .*" + Root + "List/missing.txt", File.ReadAllText(LogPath));
+            Assert.True(File.Exists(Root + "ListOut/" + Period + "/plain.txt"));
         }
 
         [Fact]
@@ -162,12 +193,17 @@ namespace DorbeLix.Tests
         public void MoveFileMinioLogsAMissingFileAndGoesOnToTheNextRow()
         {
             Write(Root + "Minio/found.csv");
+            Write(Root + "Minio/old.csv");
+            Write(Root + "MinioOut/" + Period + "/old.csv");
             AddRow(Root + "Minio", null, Root + "MinioOut", "missing.csv", null);
+            AddRow(Root + "Minio/none", null, Root + "MinioOut", "*.csv", null);
+            AddRow(Root + "Minio", null, Root + "MinioOut", "old.csv", null);
             AddRow(Root + "Minio", null, Root + "MinioOut", "found.csv", null);
 
             new MoveFileMinio().MoveFileMinioInit();
 
             Assert.Contains("Could Not Find \"" + Root + "Minio/missing.csv\"", File.ReadAllText(LogPath));
+            Assert.Contains("Could Not Find \"" + Root + "Minio/none/*.csv\"", File.ReadAllText(LogPath));
             Assert.True(File.Exists(Root + "MinioOut/" + Period + "/found.csv"));
         }
 
