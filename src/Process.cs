@@ -65,13 +65,13 @@ namespace DorbeLix
                 foreach (var file in dir.GetFiles())
                 {
 
-                    var temppath = Path.Combine(targetDirPath, file.Name);
+                    var targetFilePath = Path.Combine(targetDirPath, file.Name);
 
                     // A file that can't be copied is logged, and the files after it are still
                     // copied.
                     try
                     {
-                        file.CopyTo(temppath, isOverwrite);
+                        file.CopyTo(targetFilePath, isOverwrite);
                     }
                     catch (Exception ex)
                     {
@@ -123,13 +123,13 @@ namespace DorbeLix
             {
                 // The first line of the list is skipped as a header. Each remaining line is
                 // name|date format|source folder|target folder|date subfolder flag.
-                var temp = File.ReadAllLines(textFile);
+                var lines = File.ReadAllLines(textFile);
 
-                foreach (string path in temp.Skip(1))
+                foreach (string line in lines.Skip(1))
                 {
                     try
                     {
-                        var item = new List<string>(path.Split('|'));
+                        var item = new List<string>(line.Split('|'));
 
                         var period = gDateTime.ToString(item[1]);
 
