@@ -73,14 +73,14 @@ namespace DorbeLix
                     // the row's pattern; with no pattern the path is used as stored.
                     if (!string.IsNullOrEmpty(sourceFolderPattern))
                     {
-                        var fn0 = gDateTime.ToString(sourceFolderPattern);
-                        sourceFolderPath = sourceFolderPath.Replace("#", fn0);
+                        var formattedDate = gDateTime.ToString(sourceFolderPattern);
+                        sourceFolderPath = sourceFolderPath.Replace("#", formattedDate);
                     }
 
                     if (!string.IsNullOrEmpty(filenamePattern))
                     {
-                        var fn0 = gDateTime.ToString(filenamePattern);
-                        filename = filename.Replace("#", fn0);
+                        var formattedDate = gDateTime.ToString(filenamePattern);
+                        filename = filename.Replace("#", formattedDate);
                     }
 
                     // A name containing '*' is treated as a search pattern in the source folder
